@@ -1,0 +1,14 @@
+using FlatRedBall;
+using FlatRedBall.Graphics;
+namespace PrismaticXNA
+{
+	/// <summary>
+	/// Generated enum of the beam kinds an entity can be drawn as.
+	/// </summary>
+	public enum BeamType
+	{
+		GuideBeam,
+		FullBeam,
+		TestBeam
+	}
+}
