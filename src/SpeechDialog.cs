@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Media;
 using FlatRedBall;
 using FlatRedBall.Input;
 using FlatRedBall.Graphics;
-using FlatRedBall.Utilities;
 
 
 namespace PrismaticXNA

@@ -8,15 +8,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using FlatRedBall;
-using FlatRedBall.Gui;
 using FlatRedBall.Math;
-using FlatRedBall.Content.Polygon;
-using FlatRedBall.IO;
 using FlatRedBall.Graphics;
-using FlatRedBall.Graphics.Particle;
-using FlatRedBall.Graphics.Model;
 using FlatRedBall.Graphics.Animation;
-using FlatRedBall.Utilities;
 
 using PrismaticXNA.Screens;
 using Input = FlatRedBall.Input;

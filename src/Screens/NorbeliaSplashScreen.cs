@@ -1,12 +1,8 @@
 using Microsoft.Xna.Framework;
 using FlatRedBall;
 using FlatRedBall.Input;
-using FlatRedBall.Instructions;
-using FlatRedBall.AI.Pathfinding;
 using FlatRedBall.Graphics.Animation;
-using FlatRedBall.Graphics.Particle;
 using FlatRedBall.Graphics;
-using FlatRedBall.Math.Splines;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;

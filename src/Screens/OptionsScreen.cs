@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Media;
 using FlatRedBall;
 using FlatRedBall.Math;
 using FlatRedBall.Graphics;
-using FlatRedBall.Math.Geometry;
 using FlatRedBall.Input;
 
 namespace PrismaticXNA.Screens
