@@ -225,16 +225,16 @@ namespace PrismaticXNA
                             // X falls in the left half of the column. Y is random over the tiles
                             // strictly between start and end, plus one pixel. Upward speed is 0.05
                             // to 0.30.
-                            sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 108 + (end.mY + 1) * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * StaticStuff.TILE_SIZE + 1), 0.0f, -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                            sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                             break;
                         case DirectionType.SOUTH:
-                             sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * StaticStuff.TILE_SIZE + 1), 0.0f, 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                             sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                              break;
                         case DirectionType.EAST:
-                             sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * StaticStuff.TILE_SIZE + 1), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                             sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                              break;
                         case DirectionType.WEST:
-                             sparkles[i].Activate(73 + (end.mX + 1) * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * StaticStuff.TILE_SIZE + 1), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                             sparkles[i].Activate(73 + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                              break;
                     }
                 }
@@ -270,25 +270,25 @@ namespace PrismaticXNA
                     case DirectionType.NORTH:
                         for (int y = start.mY; y >= end.mY; y--)
                         {
-                            board.DarkenTile(start.mX, y);
+                            board.DarkenTile(start.mX, y, 0);
                         }
                         break;
                     case DirectionType.SOUTH:
                         for (int y = start.mY; y <= end.mY; y++)
                         {
-                            board.DarkenTile(start.mX, y);
+                            board.DarkenTile(start.mX, y, 0);
                         }
                         break;
                     case DirectionType.EAST:
                         for (int x = start.mX; x <= end.mX; x++)
                         {
-                            board.DarkenTile(x, start.mY);
+                            board.DarkenTile(x, start.mY, 0);
                         }
                         break;
                     case DirectionType.WEST:
                         for (int x = start.mX; x >= end.mX; x--)
                         {
-                            board.DarkenTile(x, start.mY);
+                            board.DarkenTile(x, start.mY, 0);
                         }
                         break;
                 }
@@ -332,31 +332,31 @@ namespace PrismaticXNA
                             // A sparkle that drifts past the far end is moved back to the start
                             // side instead of being recreated, so the number of sprites stays
                             // fixed.
-                            if (sparkles[i].Y < 108 + end.mY * StaticStuff.TILE_SIZE)
+                            if (sparkles[i].Y < 108 + end.mY * Board.TILE_SIZE)
                             {
-                                sparkles[i].X = 73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2);
-                                sparkles[i].Y = 108 + ((start.mY + 1) * StaticStuff.TILE_SIZE) - StaticStuff.TILE_SIZE / 2;
+                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].Y = 108 + ((start.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2;
                             }
                             break;
                         case DirectionType.SOUTH:
-                            if (sparkles[i].Y > 108 + ((end.mY + 1) * StaticStuff.TILE_SIZE) - StaticStuff.TILE_SIZE / 2)
+                            if (sparkles[i].Y > 108 + ((end.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2)
                             {
-                                sparkles[i].X = 73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2);
-                                sparkles[i].Y = 108 + start.mY * StaticStuff.TILE_SIZE;
+                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE;
                             }
                             break;
                         case DirectionType.EAST:
-                            if (sparkles[i].X > 73 + ((end.mX + 1) * StaticStuff.TILE_SIZE) - StaticStuff.TILE_SIZE/2)
+                            if (sparkles[i].X > 73 + ((end.mX + 1) * Board.TILE_SIZE) - Board.TILE_SIZE/2)
                             {
-                                sparkles[i].X = 73 + start.mX * StaticStuff.TILE_SIZE;
-                                sparkles[i].Y = 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2);
+                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE;
+                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
                             }
                             break;
                         case DirectionType.WEST:
-                            if (sparkles[i].X < 73 + end.mX * StaticStuff.TILE_SIZE)
+                            if (sparkles[i].X < 73 + end.mX * Board.TILE_SIZE)
                             {
-                                sparkles[i].X = 73 + (start.mX + 1) * StaticStuff.TILE_SIZE - StaticStuff.TILE_SIZE / 2;
-                                sparkles[i].Y = 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2);
+                                sparkles[i].X = 73 + (start.mX + 1) * Board.TILE_SIZE - Board.TILE_SIZE / 2;
+                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
                             }
                             break;
                     }
@@ -390,25 +390,25 @@ namespace PrismaticXNA
                             case DirectionType.NORTH:
                                 for (int y = children[i].start.mY; y >= children[i].end.mY; y--)
                                 {
-                                    board.DarkenTile(children[i].start.mX, y);
+                                    board.DarkenTile(children[i].start.mX, y, 0);
                                 }
                                 break;
                             case DirectionType.SOUTH:
                                 for (int y = children[i].start.mY; y <= children[i].end.mY; y++)
                                 {
-                                    board.DarkenTile(children[i].start.mX, y);
+                                    board.DarkenTile(children[i].start.mX, y, 0);
                                 }
                                 break;
                             case DirectionType.EAST:
                                 for (int x = children[i].start.mX; x <= children[i].end.mX; x++)
                                 {
-                                    board.DarkenTile(x, children[i].start.mY);
+                                    board.DarkenTile(x, children[i].start.mY, 0);
                                 }
                                 break;
                             case DirectionType.WEST:
                                 for (int x = children[i].start.mX; x >= children[i].end.mX; x--)
                                 {
-                                    board.DarkenTile(x, children[i].start.mY);
+                                    board.DarkenTile(x, children[i].start.mY, 0);
                                 }
                                 break;
                         }
@@ -454,7 +454,7 @@ namespace PrismaticXNA
                                 // that are still lit were just re-lit above.
                                 for (int i = y - 1; i >= end.mY; i--)
                                 {
-                                    board.DarkenTile(x, i);
+                                    board.DarkenTile(x, i, 0);
                                 }
                             }
                             end.mY = y;
@@ -478,7 +478,7 @@ namespace PrismaticXNA
                             {
                                 for (int i = y + 1; i <= end.mY; i++)
                                 {
-                                    board.DarkenTile(x, i);
+                                    board.DarkenTile(x, i, 0);
                                 }
                             }
                             end.mY = y;
@@ -502,7 +502,7 @@ namespace PrismaticXNA
                             {
                                 for (int i = x + 1; i <= end.mX; i++)
                                 {
-                                    board.DarkenTile(i, y);
+                                    board.DarkenTile(i, y, 0);
                                 }
                             }
                             end.mX = x;
@@ -526,7 +526,7 @@ namespace PrismaticXNA
                             {
                                 for (int i = x - 1; i >= end.mX; i--)
                                 {
-                                    board.DarkenTile(i, y);
+                                    board.DarkenTile(i, y, 0);
                                 }
                             }
                             end.mX = x;
@@ -597,16 +597,16 @@ namespace PrismaticXNA
                                 case DirectionType.NORTH:
                                     // Refreshed sparkles start faster than the constructor's: 0.25
                                     // to 0.50 instead of 0.05 to 0.30.
-                                    sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 108 + (end.mY + 1) * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * StaticStuff.TILE_SIZE + 1), 0.0f, -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                                    sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                                     break;
                                 case DirectionType.SOUTH:
-                                     sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * StaticStuff.TILE_SIZE + 1), 0.0f, 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                                     sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                                      break;
                                 case DirectionType.EAST:
-                                     sparkles[i].Activate(73 + start.mX * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * StaticStuff.TILE_SIZE + 1), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                                     sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                                      break;
                                 case DirectionType.WEST:
-                                    sparkles[i].Activate(73 + (end.mX + 1) * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * StaticStuff.TILE_SIZE + 1), 108 + start.mY * StaticStuff.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (StaticStuff.TILE_SIZE / 2), -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                                    sparkles[i].Activate(73 + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                                     break;
                             }
                         }
@@ -754,11 +754,11 @@ namespace PrismaticXNA
                     // Worked example: NORTH from y=5 to end y=2, turning WEST. Then y1=4 and y2=3,
                     // so the body is 2 tiles long and ScaleY is one TILE_SIZE, since scale is a
                     // half-height.
-                    mBeamSprite.ScaleY = (float)(Math.Abs(y2 - y1) + 1) * StaticStuff.TILE_SIZE / 2f;
-                    mBeamSprite.X = 73 + ((float)x1 + 0.5f) * StaticStuff.TILE_SIZE + 1;
+                    mBeamSprite.ScaleY = (float)(Math.Abs(y2 - y1) + 1) * Board.TILE_SIZE / 2f;
+                    mBeamSprite.X = 73 + ((float)x1 + 0.5f) * Board.TILE_SIZE + 1;
                     // The 492 - ... term flips the board's downward row axis into world Y, which
                     // points up. The centre is the midpoint of y1 and y2 plus half a tile.
-                    mBeamSprite.Y = 492 - ((float) (y1 + y2) / 2 + 0.5f) * StaticStuff.TILE_SIZE - 1;
+                    mBeamSprite.Y = 492 - ((float) (y1 + y2) / 2 + 0.5f) * Board.TILE_SIZE - 1;
                     mBeamSprite.TopTextureCoordinate = 0.0f;
                     // The texture repeats once every STRETCH_FACTOR tiles. A 2-tile body maps 0 to
                     // 0.4 of the texture, and Wrap covers bodies longer than 5 tiles.
@@ -766,9 +766,9 @@ namespace PrismaticXNA
                     break;
                 case DirectionType.EAST:
                 case DirectionType.WEST:
-                    mBeamSprite.ScaleY = (float) (Math.Abs(x2 - x1) + 1) * StaticStuff.TILE_SIZE / 2f;
-                    mBeamSprite.X = 73 + ((float) (x1 + x2) / 2 + 0.5f) * StaticStuff.TILE_SIZE + 1;
-                    mBeamSprite.Y = 492 - ((float)y1 + 0.5f) * StaticStuff.TILE_SIZE - 1;
+                    mBeamSprite.ScaleY = (float) (Math.Abs(x2 - x1) + 1) * Board.TILE_SIZE / 2f;
+                    mBeamSprite.X = 73 + ((float) (x1 + x2) / 2 + 0.5f) * Board.TILE_SIZE + 1;
+                    mBeamSprite.Y = 492 - ((float)y1 + 0.5f) * Board.TILE_SIZE - 1;
                     mBeamSprite.TopTextureCoordinate = 0.0f;
                     mBeamSprite.BottomTextureCoordinate = (Math.Abs(x2 - x1) + 1) / ((float)STRETCH_FACTOR);
                     // The horizontal beam reuses the vertical layout rotated a quarter turn, which

@@ -50,12 +50,12 @@ namespace PrismaticXNA
                 SpriteManager.Camera.X -= 240.0f;
                 SpriteManager.Camera.Y -= 60;
                 var panel = SpriteManager.AddSprite("Content/Images/sidepanel", "Global", SpriteManager.TopLayer);
-                StaticStuff.SetupFromLanroNixPosition(panel, -240, -60);
+                StaticStuff.SetupFromPopCapPosition(panel, -240, -60);
                 // A half turn makes the left panel mirror the right one, which reuses the same
                 // image.
                 panel.RotationZ = MathHelper.Pi;
                 var panel2 = SpriteManager.AddSprite("Content/Images/sidepanel", "Global", SpriteManager.TopLayer);
-                StaticStuff.SetupFromLanroNixPosition( panel2, 874, -60 );
+                StaticStuff.SetupFromPopCapPosition( panel2, 874, -60 );
 
                 // Persistent sprites outlive screen changes, so the panels stay up from the splash
                 // screen onward.

@@ -4,17 +4,6 @@ using System;
 
 namespace PrismaticXNA
 {
-	/// <summary>
-	/// Parallel arrays indexed by rank: names[i], levels[i] and scores[i] describe the same entry,
-	/// with index 0 the highest score.
-	/// </summary>
-	public struct HighScoreData
-	{
-	    public string[] names;
-	    public int[] levels;
-	    public int[] scores;
-	}
-
 	public class HighScores
 	{
 		public string mSaveFilename;

@@ -8,10 +8,7 @@ namespace PrismaticXNA {
 
 	using FlatRedBall;
 	using FlatRedBall.Graphics;
-	using FlatRedBall.Math.Geometry;
-	using FlatRedBall.Performance.Measurement;
 
-	using FlatRedBall.Graphics.Particle;
 	using FlatRedBall.Graphics.Animation;
 
 	using Microsoft.Xna.Framework.GamerServices;
@@ -76,9 +73,9 @@ namespace PrismaticXNA {
 			}
 		}
 
-		public static GameMode currentGameMode = GameMode.Menu;
+		public static GameMode currentGameMode = GameMode.PUZZLE;
 
-		public static TutorialPhase currentTutorialPhase = TutorialPhase.Phases_01_ArrowBehavior;
+		public static TutorialPhase currentTutorialPhase = TutorialPhase.INTRO;
 		public static int puzzle = 1;// for cycling working puzzles
 		public static int numPlayers = 1;
 
@@ -177,16 +174,16 @@ namespace PrismaticXNA {
 			}
 		}
 
-		public static void ConvertFromPopCapPosition(this Text text, int x, int y, ColorOperation colorOp) {
+		public static void ConvertFromPopCapPosition(this Text text, int x, int y, ColorOperation colorOperation) {
 			// the X and Y values here are relative to the top left of the widget
 			// UPDATE: using exact screen dimensions for coords
 			text.Scale = 0.5f * text.Font.LineHeightInPixels;
 			text.Spacing = text.Scale * 1.05f;
 			text.NewLineDistance = text.Scale * 2f;
 			text.VerticalAlignment = VerticalAlignment.Top;
-			text.ColorOperation = colorOp;
+			text.ColorOperation = colorOperation;
 
-			// Channels start at zero; colorOp decides how they combine with the font texture.
+			// Channels start at zero; colorOperation decides how they combine with the font texture.
 			text.Red = text.Blue = text.Green = 0;
 
 			text.X = x;

@@ -2048,7 +2048,7 @@ namespace PrismaticXNA.Screens
 			mGivenHints[mNumHintsGiven] = new Tile(ContentManagerName, mParticleLayer);
 			mGivenHints[mNumHintsGiven].SetLocation(XOFFSET + hintToGive.location.mX * TILE_SIZE,
 								YOFFSET + hintToGive.location.mY * TILE_SIZE, true);
-			mGivenHints[mNumHintsGiven].SetTypeAndOrientation(hintToGive.type == TileType.MIRROR ? TileType.MIRROR_HINT : TileType.PRISM_HINT,
+			mGivenHints[mNumHintsGiven].SetTypeAndOrientation(hintToGive.type == TileType.MIRROR ? TileType.HINT_MIRROR : TileType.HINT_PRISM,
 				hintToGive.orientation);
 			mNumHintsGiven++;
 			AddMagicPoints(-1);
