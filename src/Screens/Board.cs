@@ -2126,9 +2126,11 @@ namespace PrismaticXNA.Screens
 					lastTimeHitSFXplayed = TimeManager.CurrentTime;
 					SoundEffect sfx = FlatRedBallServices.Load<SoundEffect>(@"Content/Sounds/hit", ContentManagerName);
 					// The hit sound's pitch rises with the chain: at chain length 6 the pitch is
-					// 0.5.
-					sfx.Play3D(new Microsoft.Xna.Framework.Audio.AudioListener(), new Microsoft.Xna.Framework.Audio.AudioEmitter(), 1.0f, 
-						(float)(currentChainLength-1) / 10.0f, false);
+					// 0.5. It stops at 1, the highest pitch a sound can take.
+					SoundEffectInstance hit = sfx.CreateInstance();
+					hit.Apply3D(new Microsoft.Xna.Framework.Audio.AudioListener(), new Microsoft.Xna.Framework.Audio.AudioEmitter());
+					hit.Pitch = System.Math.Clamp((float)(currentChainLength-1) / 10.0f, -1.0f, 1.0f);
+					hit.Play();
 				}
 			}
 		}

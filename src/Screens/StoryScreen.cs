@@ -649,8 +649,7 @@ namespace PrismaticXNA.Screens
         {
             mEffect = FlatRedBallServices.Load<Effect>(@"Content/Shaders/ElsavexFader");
 
-            mVertexDeclaration = new VertexDeclaration(
-                FlatRedBallServices.GraphicsDevice, VertexPositionTexture.VertexElements);
+            mVertexDeclaration = VertexPositionTexture.VertexDeclaration;
 
             mFadeValue = 0;
             mTexture0 = FlatRedBallServices.Load<Texture2D>(@"Content/Images/winAnimation0");
@@ -700,10 +699,11 @@ namespace PrismaticXNA.Screens
 
         public void Draw(FlatRedBall.Camera camera)
         {
-            FlatRedBallServices.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
+            RasterizerState rasterizerState = new RasterizerState();
+            rasterizerState.FillMode = FillMode.Solid;
             // Culling is off so the winding of the triangles doesn't matter.
-            FlatRedBallServices.GraphicsDevice.RenderState.CullMode = CullMode.None;
-            FlatRedBallServices.GraphicsDevice.VertexDeclaration = mVertexDeclaration;
+            rasterizerState.CullMode = CullMode.None;
+            FlatRedBallServices.GraphicsDevice.RasterizerState = rasterizerState;
 
             // These parameter names must match the shader exactly, or the lookup fails.
             mEffect.Parameters["FadeValue"].SetValue(mFadeValue);
@@ -711,20 +711,15 @@ namespace PrismaticXNA.Screens
             mEffect.Parameters["Texture1"].SetValue(mTexture1);
             mEffect.Parameters["AnimMask"].SetValue(mAnimMask);
 
-            mEffect.Begin();
-
             foreach (EffectPass currentPass in mEffect.CurrentTechnique.Passes)
             {
 
-                currentPass.Begin();
+                currentPass.Apply();
 
                 FlatRedBallServices.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionTexture>(
                     PrimitiveType.TriangleList, mVertices, 0, mVertices.Length,
-                    mIndices, 0, mIndices.Length / 3);
-
-                currentPass.End();
+                    mIndices, 0, mIndices.Length / 3, mVertexDeclaration);
             }
-            mEffect.End();
         }
 
         public void Update()
