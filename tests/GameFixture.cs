@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Reflection;
+using FlatRedBall.Input;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
+using PrismaticXNA;
+using PrismaticXNA.Screens;
+using Xunit;
+
+namespace PrismaticXNA.Tests
+{
+    /// <summary>
+    /// Game1 with its frames run one at a time, each 1/60 s of game time, without waiting for the
+    /// clock.
+    /// </summary>
+    public class SteppedGame : Game1
+    {
+        static readonly TimeSpan Frame = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        TimeSpan mTotal;
+
+        public void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                FrameworkDispatcher.Update();
+                mTotal += Frame;
+                Update(new GameTime(mTotal, Frame));
+            }
+        }
+    }
+
+    /// <summary>
+    /// One game for all tests: MonoGame's audio does not start twice in a process. The game is
+    /// made and started as Program does, in the folder its content was copied to.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public readonly SteppedGame Game;
+
+        public GameFixture()
+        {
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            StorageDevice.RootPath = GameTest.NewFolder();
+            Game = new SteppedGame();
+            Game.RunOneFrame();
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    [Collection("Game")]
+    public abstract class GameTest
+    {
+        protected readonly SteppedGame Game;
+        protected readonly Xbox360GamePad Pad = InputManager.Xbox360GamePads[0];
+
+        protected GameTest(GameFixture fixture)
+        {
+            Game = fixture.Game;
+            Pad.SimulatedButtons.Clear();
+            Guide.SimulateTrialMode = true;
+            Guide.MessageBoxAnswer = null;
+            StorageDevice.RootPath = NewFolder();
+            Guide.ShowSignIn(1, false);
+            StaticStuff.controllerIndex = PlayerIndex.One;
+            StaticStuff.mUser = new UserInfo360();
+            StaticStuff.mUser.Initialize();
+            StaticStuff.theScores = new HighScores();
+            StaticStuff.numPlayers = 1;
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "PrismaticTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        protected static string ProfilePath
+        {
+            get { return Path.Combine(StorageDevice.RootPath, "Prismatic", Environment.UserName); }
+        }
+
+        /// <summary>
+        /// Ends the current screen and starts the one given, as the game starts its first.
+        /// </summary>
+        protected T StartScreen<T>() where T : Screen
+        {
+            ScreenManager.CurrentScreen?.Destroy();
+            ScreenManager.Start(typeof(T).FullName);
+            Game.Step();
+            return (T)ScreenManager.CurrentScreen;
+        }
+
+        protected void Press(Xbox360GamePad.Button button)
+        {
+            Pad.SimulatedButtons.Add(button);
+            Game.Step();
+            Pad.SimulatedButtons.Remove(button);
+            Game.Step();
+        }
+
+        protected void StepUntil(Func<bool> condition, int maxFrames = 3600)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+            {
+                Game.Step();
+            }
+            Assert.True(condition(), "the condition was not met within " + maxFrames + " frames");
+        }
+
+        protected static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+    }
+}
