@@ -3919,7 +3919,11 @@ namespace PrismaticXNA.Screens
 			if (StaticStuff.currentGameMode == GameMode.PUZZLE)
 			{
 				ResetPuzzle(currentLevel);
-				SetCurrentTileToNextAvailableType();
+				// As in SetupPuzzle, the early tutorial levels leave the selection on frame 0.
+				if (currentLevel > 2)
+				{
+					SetCurrentTileToNextAvailableType();
+				}
 			}
 			else
 			{
