@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using PrismaticXNA;
@@ -18,6 +21,14 @@ namespace PrismaticXNA.Tests
     public class SteppedGame : Game1
     {
         static readonly TimeSpan Frame = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+
+        // MonoGame's sounds playing now. The silent placeholders play for half a second of real
+        // time, far longer than a frame here takes, so a frame waits while OpenAL's 256 sources
+        // are nearly all in use.
+        static readonly IList PlayingSounds = (IList)typeof(SoundEffect).Assembly
+            .GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool")
+            .GetField("_playingInstances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
         TimeSpan mTotal;
 
         public void Step(int frames = 1)
@@ -25,6 +36,11 @@ namespace PrismaticXNA.Tests
             for (int i = 0; i < frames; i++)
             {
                 FrameworkDispatcher.Update();
+                while (PlayingSounds.Count > 200)
+                {
+                    Thread.Sleep(10);
+                    FrameworkDispatcher.Update();
+                }
                 mTotal += Frame;
                 Update(new GameTime(mTotal, Frame));
             }
