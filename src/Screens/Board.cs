@@ -3985,12 +3985,15 @@ namespace PrismaticXNA.Screens
 						SetNumNorthMirrors(8 - ((StaticStuff.mUser.GetNumWins(GameMode.LIMITED_PIECES) + 1) * 2 / 5));
 						SetNumEastMirrors(8 - (StaticStuff.mUser.GetNumWins(GameMode.LIMITED_PIECES) * 2 / 5));
 					}
+					// Chosen again now that the stock is set, so the held piece is not left empty.
+					SelectedPuzzleFrame = 0;
 				}
 				else if (StaticStuff.currentGameMode == GameMode.GOLD_PIECES)
 				{
 					SetNumPrisms(2);
 					SetNumNorthMirrors(5);
 					SetNumEastMirrors(5);
+					SelectedPuzzleFrame = 0;
 				}
 
 				// start up a new tune after music may have been changed forLevelEndingMusic
