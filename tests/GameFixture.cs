@@ -139,5 +139,51 @@ namespace PrismaticXNA.Tests
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
+
+        protected static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value);
+        }
+
+        protected static void CompleteAllTutorials()
+        {
+            for (TutorialPhase phase = TutorialPhase.INTRO; phase < TutorialPhase.NUM_TUTORIAL_PHASES; phase++)
+            {
+                StaticStuff.mUser.CompleteTutorial(phase);
+            }
+        }
+
+        /// <summary>
+        /// Chooses the frame with the shoulder button (north mirror, east mirror, prism; -1 keeps
+        /// the piece held), moves the cursor to (x, y) and presses A, unless the game has ended
+        /// or a dialog is open, where A would answer them.
+        /// </summary>
+        protected void Place(Board board, int frame, int x, int y)
+        {
+            while (frame >= 0 && Field<int>(board, "mSelectedPuzzleFrame") != frame) Press(Xbox360GamePad.Button.RightShoulder);
+            while (Field<int>(board, "mMouseTileX") != x) Press(Xbox360GamePad.Button.DPadRight);
+            while (Field<int>(board, "mMouseTileY") != y) Press(Xbox360GamePad.Button.DPadDown);
+            if (!Field<bool>(board, "gameOver") && !Field<bool>(board, "paused")) Press(Xbox360GamePad.Button.A);
+        }
+
+        /// <summary>
+        /// Places every mirror and prism of the room's stored solution.
+        /// </summary>
+        protected void PlaceSolution(Board board, int room)
+        {
+            for (int y = 0; y < Board.NUM_ROWS; y++)
+            {
+                for (int x = 0; x < Board.NUM_COLUMNS; x++)
+                {
+                    TileType type = TileType.NONE;
+                    DirectionType direction = DirectionType.NODIR;
+                    StaticStuff.mPuzzles.GetPieceAt(room, x, y, ref type, ref direction);
+                    if (type == TileType.MIRROR || type == TileType.PRISM)
+                    {
+                        Place(board, type == TileType.PRISM ? 2 : direction == DirectionType.NORTH ? 0 : 1, x, y);
+                    }
+                }
+            }
+        }
     }
 }

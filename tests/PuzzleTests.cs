@@ -18,51 +18,12 @@ namespace PrismaticXNA.Tests
             return StartScreen<Board>();
         }
 
-        void CompleteAllTutorials()
-        {
-            for (TutorialPhase phase = TutorialPhase.INTRO; phase < TutorialPhase.NUM_TUTORIAL_PHASES; phase++)
-            {
-                StaticStuff.mUser.CompleteTutorial(phase);
-            }
-        }
-
         void DismissDialogs(Board board)
         {
             while (Field<bool>(board, "paused"))
             {
                 Game.Step(30);
                 Press(Xbox360GamePad.Button.A);
-            }
-        }
-
-        void MoveTo(Board board, int x, int y)
-        {
-            while (Field<int>(board, "mMouseTileX") != x) Press(Xbox360GamePad.Button.DPadRight);
-            while (Field<int>(board, "mMouseTileY") != y) Press(Xbox360GamePad.Button.DPadDown);
-        }
-
-        void Place(Board board, TileType type, DirectionType direction, int x, int y)
-        {
-            int frame = type == TileType.PRISM ? 2 : direction == DirectionType.NORTH ? 0 : 1;
-            while (Field<int>(board, "mSelectedPuzzleFrame") != frame) Press(Xbox360GamePad.Button.RightShoulder);
-            MoveTo(board, x, y);
-            Press(Xbox360GamePad.Button.A);
-        }
-
-        void PlaceSolution(Board board, int room)
-        {
-            for (int y = 0; y < Board.NUM_ROWS; y++)
-            {
-                for (int x = 0; x < Board.NUM_COLUMNS; x++)
-                {
-                    TileType type = TileType.NONE;
-                    DirectionType direction = DirectionType.NODIR;
-                    StaticStuff.mPuzzles.GetPieceAt(room, x, y, ref type, ref direction);
-                    if (type == TileType.MIRROR || type == TileType.PRISM)
-                    {
-                        Place(board, type, direction, x, y);
-                    }
-                }
             }
         }
 
@@ -83,7 +44,7 @@ namespace PrismaticXNA.Tests
             Game.Step();
             Board board = Assert.IsType<Board>(ScreenManager.CurrentScreen);
 
-            Place(board, TileType.MIRROR, DirectionType.EAST, 4, 3);
+            Place(board, 1, 4, 3);
             Press(Xbox360GamePad.Button.X);
             StepUntil(() => StaticStuff.mUser.IsPuzzleComplete(1));
             StepUntil(() => File.Exists(ProfilePath) && SavedProfile().puzzlesCompleted[0], 60);
@@ -146,7 +107,7 @@ namespace PrismaticXNA.Tests
         {
             CompleteAllTutorials();
             Board board = StartRoom(1);
-            Place(board, TileType.MIRROR, DirectionType.EAST, 4, 3);
+            Place(board, 1, 4, 3);
             Assert.Equal(0, Field<int>(board, "numEastMirrorsAvailable"));
 
             Press(Xbox360GamePad.Button.B);
