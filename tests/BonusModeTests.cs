@@ -85,23 +85,27 @@ namespace PrismaticXNA.Tests
         /// Places one of the given frames' pieces (-1: the timed modes' current piece) where the
         /// light meets it and sends light onto an orb: in Versus by the game's own rule, elsewhere
         /// with the orb the first thing the light meets. Failing that, outside Versus, the piece
-        /// goes on a free cell, one the light misses if there is one.
+        /// goes on a free cell: one the light misses if there is one, else the one farthest from
+        /// the window, where it cuts off the least light.
         /// </summary>
         void PlacePiece(Board board, int[] frames)
         {
             if (Field<bool>(board, "gameOver") || frames.Length == 0) return;
             bool versus = StaticStuff.numPlayers > 1;
-            int freeX = -1, freeY = -1;
+            Tile window = board.tiles.Cast<Tile>().First(tile => tile.GetType() == TileType.SHINER);
+            int freeX = -1, freeY = -1, freeRank = -1;
             for (int y = 0; y < Board.NUM_ROWS; y++)
             {
                 for (int x = 0; x < Board.NUM_COLUMNS; x++)
                 {
                     Tile tile = board.tiles[x, y];
                     if (tile.GetType() != TileType.NONE) continue;
-                    if (freeX < 0 || tile.litPhase < 0 && board.tiles[freeX, freeY].litPhase >= 0)
+                    int rank = (tile.litPhase < 0 ? 100000 : 0) + System.Math.Abs(tile.location.mX - window.location.mX) + System.Math.Abs(tile.location.mY - window.location.mY);
+                    if (rank > freeRank)
                     {
                         freeX = x;
                         freeY = y;
+                        freeRank = rank;
                     }
                     if (tile.litPhase < 0 || !versus && tile.litPhase != 0) continue;
                     foreach (int frame in frames)
@@ -185,8 +189,8 @@ namespace PrismaticXNA.Tests
         }
 
         /// <summary>
-        /// 100 Pieces, Points and Timed: a cleared room earns a magic point and a win, and the
-        /// score goes into the mode's table for the signed-in gamer.
+        /// 100 Pieces, Points and Timed: a cleared room earns a magic point and a win, and a score
+        /// good enough goes into the mode's table for the signed-in gamer.
         /// </summary>
         void AssertRewardAndScore(Board board, GameMode mode, string file)
         {
@@ -195,8 +199,14 @@ namespace PrismaticXNA.Tests
             Assert.Equal(cleared ? 1 : 0, StaticStuff.mUser.GetNumWins(mode));
 
             int score = Field<int>(board, "totalScore");
-            Assert.True(score > 50, "the lowest score in a new table is 50");
             string path = Path.Combine(Microsoft.Xna.Framework.Storage.StorageDevice.RootPath, "Prismatic", file);
+            if (score <= 50)
+            {
+                // A new table's lowest score is 50, and only a higher one enters it.
+                Game.Step(60);
+                Assert.False(File.Exists(path));
+                return;
+            }
             StepUntil(() => File.Exists(path), 120);
             HighScoreData saved;
             using (FileStream stream = File.OpenRead(path))

@@ -36,7 +36,7 @@ namespace PrismaticXNA.Tests
             for (int i = 0; i < frames; i++)
             {
                 FrameworkDispatcher.Update();
-                while (PlayingSounds.Count > 200)
+                for (int wait = 0; wait < 500 && PlayingSounds.Count > 200; wait++)
                 {
                     Thread.Sleep(10);
                     FrameworkDispatcher.Update();
@@ -66,6 +66,7 @@ namespace PrismaticXNA.Tests
         public void Dispose()
         {
             Game.Dispose();
+            Directory.Delete(Path.Combine(Path.GetTempPath(), "PrismaticTests"), true);
         }
     }
 
@@ -95,6 +96,9 @@ namespace PrismaticXNA.Tests
             StaticStuff.numPlayers = 1;
         }
 
+        /// <summary>
+        /// A new folder for the storage replacement; the fixture removes them all at the end.
+        /// </summary>
         public static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "PrismaticTests", Guid.NewGuid().ToString("N"));
@@ -155,15 +159,17 @@ namespace PrismaticXNA.Tests
 
         /// <summary>
         /// Chooses the frame with the shoulder button (north mirror, east mirror, prism; -1 keeps
-        /// the piece held), moves the cursor to (x, y) and presses A, unless the game has ended
-        /// or a dialog is open, where A would answer them.
+        /// the piece held), moves the cursor to (x, y) and presses A. It stops once the game has
+        /// ended or a dialog is open, where the pad no longer moves the cursor and A would answer
+        /// them.
         /// </summary>
         protected void Place(Board board, int frame, int x, int y)
         {
-            while (frame >= 0 && Field<int>(board, "mSelectedPuzzleFrame") != frame) Press(Xbox360GamePad.Button.RightShoulder);
-            while (Field<int>(board, "mMouseTileX") != x) Press(Xbox360GamePad.Button.DPadRight);
-            while (Field<int>(board, "mMouseTileY") != y) Press(Xbox360GamePad.Button.DPadDown);
-            if (!Field<bool>(board, "gameOver") && !Field<bool>(board, "paused")) Press(Xbox360GamePad.Button.A);
+            Func<bool> playing = () => !Field<bool>(board, "gameOver") && !Field<bool>(board, "paused");
+            while (playing() && frame >= 0 && Field<int>(board, "mSelectedPuzzleFrame") != frame) Press(Xbox360GamePad.Button.RightShoulder);
+            while (playing() && Field<int>(board, "mMouseTileX") != x) Press(Xbox360GamePad.Button.DPadRight);
+            while (playing() && Field<int>(board, "mMouseTileY") != y) Press(Xbox360GamePad.Button.DPadDown);
+            if (playing()) Press(Xbox360GamePad.Button.A);
         }
 
         /// <summary>
