@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Serialization;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -111,6 +112,14 @@ namespace PrismaticXNA.Tests
             get { return Path.Combine(StorageDevice.RootPath, "Prismatic", Environment.UserName); }
         }
 
+        protected static SaveGameData SavedProfile()
+        {
+            using (FileStream file = File.OpenRead(ProfilePath))
+            {
+                return (SaveGameData)new XmlSerializer(typeof(SaveGameData)).Deserialize(file);
+            }
+        }
+
         /// <summary>
         /// Ends the current screen and starts the one given, as the game starts its first.
         /// </summary>
@@ -128,6 +137,19 @@ namespace PrismaticXNA.Tests
             Game.Step();
             Pad.SimulatedButtons.Remove(button);
             Game.Step();
+        }
+
+        /// <summary>
+        /// Presses A every half second until the condition holds.
+        /// </summary>
+        protected void PressAUntil(Func<bool> condition, int maxPresses = 100)
+        {
+            for (int i = 0; i < maxPresses && !condition(); i++)
+            {
+                Game.Step(30);
+                Press(Xbox360GamePad.Button.A);
+            }
+            Assert.True(condition());
         }
 
         protected void StepUntil(Func<bool> condition, int maxFrames = 3600)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Xml.Serialization;
 using FlatRedBall.Graphics;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework.GamerServices;
@@ -15,14 +14,6 @@ namespace PrismaticXNA.Tests
     public class MenuTests : GameTest
     {
         public MenuTests(GameFixture fixture) : base(fixture) { }
-
-        static SaveGameData SavedProfile()
-        {
-            using (FileStream file = File.OpenRead(ProfilePath))
-            {
-                return (SaveGameData)new XmlSerializer(typeof(SaveGameData)).Deserialize(file);
-            }
-        }
 
         /// <summary>
         /// The main menu with Options chosen (Play, Buy Now, Bonus Modes, Options in the trial)

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Xml.Serialization;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using PrismaticXNA.Screens;
@@ -16,23 +15,6 @@ namespace PrismaticXNA.Tests
             StaticStuff.currentGameMode = GameMode.PUZZLE;
             StaticStuff.puzzle = room;
             return StartScreen<Board>();
-        }
-
-        void DismissDialogs(Board board)
-        {
-            while (Field<bool>(board, "paused"))
-            {
-                Game.Step(30);
-                Press(Xbox360GamePad.Button.A);
-            }
-        }
-
-        static SaveGameData SavedProfile()
-        {
-            using (FileStream file = File.OpenRead(ProfilePath))
-            {
-                return (SaveGameData)new XmlSerializer(typeof(SaveGameData)).Deserialize(file);
-            }
         }
 
         [Fact]
@@ -64,7 +46,7 @@ namespace PrismaticXNA.Tests
             {
                 Board board = StartRoom(room);
                 Assert.True(Field<int>(board, "numMonsters") > 0);
-                DismissDialogs(board);
+                PressAUntil(() => !Field<bool>(board, "paused"));
                 PlaceSolution(board, room);
                 Press(Xbox360GamePad.Button.X);
                 StepUntil(() => Field<int>(board, "numMonsters") == 0, 1200);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Threading;
-using System.Xml.Serialization;
 using FlatRedBall;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework.Media;
@@ -12,27 +11,6 @@ namespace PrismaticXNA.Tests
     public class StoryTests : GameTest
     {
         public StoryTests(GameFixture fixture) : base(fixture) { }
-
-        static SaveGameData SavedProfile()
-        {
-            using (FileStream file = File.OpenRead(ProfilePath))
-            {
-                return (SaveGameData)new XmlSerializer(typeof(SaveGameData)).Deserialize(file);
-            }
-        }
-
-        /// <summary>
-        /// Presses A every half second until the condition holds.
-        /// </summary>
-        void PressAUntil(System.Func<bool> condition, int maxPresses = 100)
-        {
-            for (int i = 0; i < maxPresses && !condition(); i++)
-            {
-                Game.Step(30);
-                Press(Xbox360GamePad.Button.A);
-            }
-            Assert.True(condition());
-        }
 
         [Fact]
         public void TheIntroStoryEndsInRoom101WithTheIntroSavedAsDone()
