@@ -17,13 +17,12 @@ namespace PrismaticXNA.Screens
         protected List<Screen> mPopups = new List<Screen>();
 
         private string mContentManagerName;
-        private string mName;
         private bool mActivityStarted;
 
+        /// <param name="name">The screen's name; nothing here reads it.</param>
         public Screen(string contentManagerName, string name)
         {
             mContentManagerName = contentManagerName;
-            mName = name;
         }
 
         public string ContentManagerName
