@@ -431,6 +431,7 @@ namespace PrismaticXNA.Tests
 
             Assert.Equal(GameMode.LIMITED_PIECES, StaticStuff.currentGameMode);
             Assert.Equal(new[] { 0, 1, 2 }, AvailableFrames(board));
+            StepUntil(() => !SavedProfile().shouldShowTutorial[(int)TutorialPhase.FAIRY1], 60);
         }
     }
 }

@@ -2731,6 +2731,7 @@ namespace PrismaticXNA.Screens
 				mDialog = new SpeechDialog(this, "Content/Images/GoodFairy1", -1,
 					"by playing bonus modes.  I'll let you play the Pieces bonus mode!  Would you like to try it now?",
 					true);
+				StaticStuff.mUser.CompleteTutorial(TutorialPhase.FAIRY1);
 			}
 			else if (currentTutorialPhase == TutorialPhase.FAIRY1PART3)
 			{
@@ -3589,6 +3590,10 @@ namespace PrismaticXNA.Screens
 			if (mGlassText != null)
 			{
 				mGlassText.DisplayText = "" + ((int)glassStockpile);
+			}
+			if (mScoreText != null && StaticStuff.currentGameMode != GameMode.PUZZLE)
+			{
+				mScoreText.DisplayText = totalScore.ToString();
 			}
 			if (StaticStuff.currentGameMode == GameMode.TIMED)
 			{
