@@ -699,11 +699,8 @@ namespace PrismaticXNA.Screens
 
         public void Draw(FlatRedBall.Camera camera)
         {
-            RasterizerState rasterizerState = new RasterizerState();
-            rasterizerState.FillMode = FillMode.Solid;
             // Culling is off so the winding of the triangles doesn't matter.
-            rasterizerState.CullMode = CullMode.None;
-            FlatRedBallServices.GraphicsDevice.RasterizerState = rasterizerState;
+            FlatRedBallServices.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             // These parameter names must match the shader exactly, or the lookup fails.
             mEffect.Parameters["FadeValue"].SetValue(mFadeValue);
