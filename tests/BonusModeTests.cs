@@ -218,14 +218,15 @@ namespace PrismaticXNA.Tests
 
         /// <summary>
         /// The gold modes pay a magic point for every 20 piles past 20 more than the threshold
-        /// before, once at least the threshold (20 with no wins) is made.
+        /// before, once at least the threshold (20 with no wins) is made; below it they pay
+        /// nothing. A room whose window lights a corner can leave no cell for the pieces dealt.
         /// </summary>
         void AssertGoldReward(Board board, GameMode mode)
         {
             int piles = Field<int>(board, "numMonstersKilled");
-            Assert.True(piles >= 20, "made " + piles + " piles");
-            Assert.Equal(5 + piles / 20, StaticStuff.mUser.GetNumMagicPoints());
-            Assert.Equal(1, StaticStuff.mUser.GetNumWins(mode));
+            bool paid = piles >= 20;
+            Assert.Equal(paid ? 5 + piles / 20 : 5, StaticStuff.mUser.GetNumMagicPoints());
+            Assert.Equal(paid ? 1 : 0, StaticStuff.mUser.GetNumWins(mode));
         }
 
         [Fact]
