@@ -372,8 +372,8 @@ namespace PrismaticXNA
         }
 
         /// <summary>
-        /// Tears down every child subtree and clears the slots, so the next Refresh sees
-        /// children[0] == null and rebuilds them. For a full parent, each child's start..end tiles
+        /// Tears down every child subtree, clears the slots and the turn, so the next Refresh sees
+        /// empty slots and rebuilds them. For a full parent, each child's start..end tiles
         /// are darkened after the child's own Destroy.
         /// </summary>
         public void DestroyChildren(Board board)
@@ -416,6 +416,7 @@ namespace PrismaticXNA
                     children[i] = null;
                 }
             }
+            nextDirection = DirectionType.NODIR;
         }
 
         /// <summary>
@@ -546,10 +547,9 @@ namespace PrismaticXNA
                 }
                 else
                 {
-                    // children[0] being null is taken to mean there are no children at all. That
-                    // holds after DestroyChildren, and it holds whenever a mirror or prism fills
-                    // slot 0 first.
-                    if (children[0] == null)
+                    // Children are built only when every slot is empty. A prism can leave slot 0
+                    // empty, refused as an existing beam, while its side slots hold children.
+                    if ((children[0] == null) && (children[1] == null) && (children[2] == null))
                     {
                         killCount += CreateChildren(board, depth);
                     }

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
+using FlatRedBall;
 using FlatRedBall.Input;
 using PrismaticXNA.Screens;
 using Xunit;
@@ -369,6 +371,40 @@ namespace PrismaticXNA.Tests
 
             StepUntil(() => Field<int>(board, "numMonsters") == 0, 300);
             Assert.Equal(time + 200, Field<float>(board, "timeLeft"));
+        }
+
+        [Fact]
+        public void ABeamRefreshedByANewPieceKeepsItsBranchesAndLosesItsOldTurn()
+        {
+            Board board = StartFromMenu(0);
+            // A room of its own: the window at (2, 9) shines north into a prism, and mirrors and a
+            // second prism send the light round back into the first prism from the side, where
+            // its north and west branches already run.
+            foreach (Tile tile in board.tiles)
+            {
+                tile.SetTypeAndOrientation(TileType.NONE);
+            }
+            board.tiles[2, 9].SetTypeAndOrientation(TileType.SHINER, DirectionType.NORTH);
+            Place(board, 2, 2, 5);
+            Place(board, 1, 2, 2);
+            Place(board, 0, 6, 2);
+            Place(board, 2, 6, 5);
+            Press(Xbox360GamePad.Button.X);
+            StepUntil(() => Field<Beam>(board, "mBeams") != null, 60);
+            List<Sprite> beamSprites = Field<List<Sprite>>(Field<FlatRedBall.Graphics.Layer>(board, "mBeamLayer"), "mSprites");
+            int sprites = beamSprites.Count;
+
+            // A piece out of the light refreshes every beam; none is dropped and made again.
+            Place(board, 0, 10, 10);
+            Assert.Equal(sprites, beamSprites.Count);
+
+            // The light from the prism north turns east at the mirror; a prism put between them
+            // ends it there, with no corner left over.
+            Beam north = Field<Beam>(board, "mBeams").children[0];
+            Assert.True(Field<Sprite>(north, "mCornerSprite").Visible);
+            Place(board, 2, 2, 3);
+            Assert.Equal(3, north.end.mY);
+            Assert.False(Field<Sprite>(north, "mCornerSprite").Visible);
         }
 
         [Fact]
