@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 using FlatRedBall;
 using FlatRedBall.Input;
+using Microsoft.Xna.Framework.GamerServices;
 using PrismaticXNA.Screens;
 using Xunit;
 
@@ -405,6 +406,21 @@ namespace PrismaticXNA.Tests
             Place(board, 2, 2, 3);
             Assert.Equal(3, north.end.mY);
             Assert.False(Field<Sprite>(north, "mCornerSprite").Visible);
+        }
+
+        [Fact]
+        public void OutsideTheTrialUpInTheBonusListGoesToTheModeAbove()
+        {
+            Guide.SimulateTrialMode = false;
+            UnlockAllModes();
+            MainMenuScreen menu = StartScreen<MainMenuScreen>();
+            Press(Xbox360GamePad.Button.DPadDown);
+            Press(Xbox360GamePad.Button.A);
+            Press(Xbox360GamePad.Button.DPadDown);
+            Press(Xbox360GamePad.Button.DPadDown);
+
+            Press(Xbox360GamePad.Button.DPadUp);
+            Assert.Equal(1, Field<int>(menu, "mSelectedItem"));
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace PrismaticXNA.Screens
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window2-15"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window2-08"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window1-13"),
-                                                          FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window1-08"),
+                                                          FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window1-18"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window2-18"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window4-03"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window4-41"),
@@ -606,7 +606,7 @@ namespace PrismaticXNA.Screens
                 {
                     SetSelectedItem((mMode == MainMenuMode.MAIN) ? 5 : 7);
                 }
-                else if (!Guide.IsTrialMode && mSelectedItem == 2)
+                else if (mMode == MainMenuMode.MAIN && !Guide.IsTrialMode && mSelectedItem == 2)
                 {
                     SetSelectedItem(0);
                 }
