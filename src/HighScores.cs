@@ -16,6 +16,7 @@ namespace PrismaticXNA
 		private string mPendingName;
 		private int    mPendingScore;
 		private int    mPendingLevel;
+		private GameMode mPendingMode;
 
 		public bool ScoresAreReady
 		{
@@ -80,9 +81,10 @@ namespace PrismaticXNA
 				mPendingName  = name;
 				mPendingScore = score;
 				mPendingLevel = level;
-				// With no device yet the score is held in the pending fields and inserted later by
-				// TryToSaveIfNeeded, once a load can be attempted.
-				if (StaticStuff.mDevice == null)
+				mPendingMode  = gameMode;
+				// With no device yet, or one disconnected, the score is held in the pending fields
+				// and inserted later by TryToSaveIfNeeded, once the stored table can be loaded.
+				if (StaticStuff.mDevice == null || !StaticStuff.mDevice.IsConnected)
 				{
 					mLoadPending = true;
 				}
@@ -130,11 +132,12 @@ namespace PrismaticXNA
 
 		void DoSave()
 		{			
-			Microsoft.Xna.Framework.Storage.StorageContainer container = StaticStuff.mDevice.OpenContainer("Prismatic");
+			// Both are disposed on leaving, also when the write throws.
+			using Microsoft.Xna.Framework.Storage.StorageContainer container = StaticStuff.mDevice.OpenContainer("Prismatic");
 			string filename = Path.Combine(container.Path, mSaveFilename);
 			// FileMode.Create truncates any existing file, so the whole table is rewritten each
 			// save.
-			FileStream file = new FileStream(filename, FileMode.Create);
+			using FileStream file = new FileStream(filename, FileMode.Create);
 			XmlSerializer xmls = new XmlSerializer(typeof(HighScoreData));
 			xmls.Serialize(file, mData);
 			file.Close();
@@ -154,12 +157,12 @@ namespace PrismaticXNA
 					XmlSerializer xmls = new System.Xml.Serialization.XmlSerializer(typeof(HighScoreData));
 					try
 					{
-						// A corrupt or unreadable file leaves mData as it was rather than failing
-						// the load.
 						mData = (HighScoreData)xmls.Deserialize(file);
 					}
 					catch (Exception)
 					{
+						// A corrupt or unreadable file gives the default table.
+						InitializeScores();
 					}
 					file.Close();
 				}
@@ -180,13 +183,14 @@ namespace PrismaticXNA
 		{
 			if (mLoadPending)
 			{
-				if (StaticStuff.mDevice == null)
+				if (StaticStuff.mDevice == null || !StaticStuff.mDevice.IsConnected)
 				{
 					return false;
 				}
 				try
 				{
-					DoLoad();
+					// The score's own table, though another may have been shown meanwhile.
+					SetupScores(mPendingMode);
 					SortPendingScore();
 					mLoadPending = false;
 					mSavePending = true;

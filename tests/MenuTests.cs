@@ -135,6 +135,30 @@ namespace PrismaticXNA.Tests
         }
 
         [Fact]
+        public void AScoreSavedWhileStorageIsDisconnectedWaitsForItsStoredTable()
+        {
+            string name = Environment.UserName;
+            string folder = StorageDevice.RootPath;
+            string pieces = Path.Combine(folder, "Prismatic", "PiecesScores.xml");
+            StaticStuff.theScores.SaveScore(GameMode.LIMITED_PIECES, name, 460, 4);
+            StepUntil(() => File.Exists(pieces), 60);
+
+            StorageDevice.RootPath = Path.Combine(folder, "missing");
+            StaticStuff.theScores.SaveScore(GameMode.LIMITED_PIECES, name, 330, 2);
+            // The tables can be paged while the score waits, before there are texts to show them.
+            HighScoresScreen screen = StartScreen<HighScoresScreen>();
+            Press(Xbox360GamePad.Button.DPadDown);
+            Press(Xbox360GamePad.Button.DPadUp);
+            Assert.Null(Field<Text[]>(screen, "mScoreText"));
+
+            StorageDevice.RootPath = folder;
+            StepUntil(() => File.ReadAllText(pieces).Contains("<int>330</int>"), 120);
+            Assert.Contains("<int>460</int>", File.ReadAllText(pieces));
+            Assert.False(File.Exists(Path.Combine(folder, "Prismatic", "TimedScores.xml")));
+            Assert.NotNull(Field<Text[]>(screen, "mScoreText"));
+        }
+
+        [Fact]
         public void AScoreEntersTheTableAtItsRankAndATieWithTheLastIsDropped()
         {
             HighScores scores = StaticStuff.theScores;

@@ -153,8 +153,6 @@ namespace PrismaticXNA.Screens
                     {
                         mCurrentMode = GameMode.TIMED; // Yay symmetry
                     }
-                    // This dereferences mScoreText, which is only filled once scores are ready in
-                    // Activity.
                     RefreshText();
                 } // if pressing down to select the next game mode
 
@@ -199,6 +197,12 @@ namespace PrismaticXNA.Screens
                 // Update texts
                 mHeadingText.DisplayText = StaticStuff.theScores.mHeading;
                 
+                // Until the scores are ready there are no texts; Activity creates them then
+                if (mScoreText == null)
+                {
+                    return;
+                }
+
                 // Copy scores
                 for (int i = 0; i < 10; i++)
                 {
