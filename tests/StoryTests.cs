@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using FlatRedBall;
+using Microsoft.Xna.Framework.Graphics;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework.Media;
 using PrismaticXNA.Screens;
@@ -101,7 +103,13 @@ namespace PrismaticXNA.Tests
 
             Game.Step(30);
             Press(Xbox360GamePad.Button.A);
-            Assert.NotNull(Field<FaderDrawableBatch>(menu, "mWinAnimation"));
+            // The fader's quad, upright in clip space (y up), covers 50 to 600 down the play area.
+            VertexPositionTexture[] quad = Field<VertexPositionTexture[]>(Field<FaderDrawableBatch>(menu, "mWinAnimation"), "mVertices");
+            Camera camera = SpriteManager.Camera;
+            float top = quad.Max(vertex => vertex.Position.Y);
+            Assert.Equal(2 * (600 - 50 - camera.Y) / camera.OrthogonalHeight, top, 3);
+            Assert.Equal(2 * (600 - 600 - camera.Y) / camera.OrthogonalHeight, quad.Min(vertex => vertex.Position.Y), 3);
+            Assert.All(quad, vertex => Assert.Equal(vertex.Position.Y == top ? 0 : 1, vertex.TextureCoordinate.Y));
             StepUntil(() => Field<object>(menu, "mState").ToString() == "LIGHT", 1200);
 
             // The silent ending song stops after a second of real time.

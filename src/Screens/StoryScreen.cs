@@ -678,19 +678,20 @@ namespace PrismaticXNA.Screens
             right *= 2;
             right -= 1;
 
-            top *= 2;
-            top -= 1;
-            bottom *= 2;
-            bottom -= 1;
+            // Clip-space y runs up, so offsets from the top are flipped.
+            top *= -2;
+            top += 1;
+            bottom *= -2;
+            bottom += 1;
 
 
             mVertices = new VertexPositionTexture[4];
             // The vertices are given directly in clip space, so no world, view or projection
-            // transform is applied. Texture V runs from 1 at top to 0 at bottom.
-            mVertices[0] = new VertexPositionTexture(new Vector3(left, top, 0), new Vector2(0, MaxCoord)); // Top-left
-            mVertices[1] = new VertexPositionTexture(new Vector3(left, bottom, 0), new Vector2(0, 0)); // Bottom-left
-            mVertices[2] = new VertexPositionTexture(new Vector3(right, bottom, 0), new Vector2(MaxCoord, 0)); // Bottom-right
-            mVertices[3] = new VertexPositionTexture(new Vector3(right, top, 0), new Vector2(MaxCoord, MaxCoord)); // Top-right
+            // transform is applied. Texture V runs from 0 at top to 1 at bottom.
+            mVertices[0] = new VertexPositionTexture(new Vector3(left, top, 0), new Vector2(0, 0)); // Top-left
+            mVertices[1] = new VertexPositionTexture(new Vector3(left, bottom, 0), new Vector2(0, MaxCoord)); // Bottom-left
+            mVertices[2] = new VertexPositionTexture(new Vector3(right, bottom, 0), new Vector2(MaxCoord, MaxCoord)); // Bottom-right
+            mVertices[3] = new VertexPositionTexture(new Vector3(right, top, 0), new Vector2(MaxCoord, 0)); // Top-right
 
             // Two triangles sharing the 0 to 2 diagonal make the quad. Six indices give two
             // primitives.
