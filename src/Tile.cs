@@ -480,6 +480,8 @@ namespace PrismaticXNA
 						mShineAnimation = SpriteManager.AddParticleSprite(null);
 						mShineAnimation.SetAnimationChain(
 							StaticStuff.CreateAnimationChain(mShineTexture, NumShineFrames, 20));
+						StaticStuff.SetupFromPopCapPosition(mShineAnimation,
+															location.mX, location.mY, NumShineFrames);
 						SpriteManager.AddToLayer(mShineAnimation, mLayer);
 						currentShineFrame = 0;
 					}

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using FlatRedBall.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using PrismaticXNA.Screens;
@@ -82,6 +83,19 @@ namespace PrismaticXNA.Tests
                     Assert.NotEqual(hints[j].location, hints[i].location);
                 }
             }
+        }
+
+        [Fact]
+        public void AnOrbsIdleShineShowsOnTheOrb()
+        {
+            CompleteAllTutorials();
+            Board board = StartRoom(40);
+            Tile orb = null;
+            StepUntil(() => (orb = board.tiles.Cast<Tile>().FirstOrDefault(tile => Field<FlatRedBall.Sprite>(tile, "mShineAnimation") != null)) != null);
+
+            FlatRedBall.Sprite shine = Field<FlatRedBall.Sprite>(orb, "mShineAnimation");
+            Assert.InRange(shine.X, orb.location.mX, orb.location.mX + Board.TILE_SIZE);
+            Assert.InRange(shine.Y, 600 - orb.location.mY - Board.TILE_SIZE, 600 - orb.location.mY);
         }
 
         [Fact]
