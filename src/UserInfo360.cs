@@ -278,11 +278,12 @@ namespace PrismaticXNA
                     try
                     {
                         // open the container representing Prismatic's storage
-                        StorageContainer container = StaticStuff.mDevice.OpenContainer("Prismatic");
+                        // Both are disposed on leaving this block, also when a write throws
+                        using StorageContainer container = StaticStuff.mDevice.OpenContainer("Prismatic");
                         // this is a good idea to avoid possible corruption issues, especially in this case where we have multiple accounts saving to the same device
                         string filename = Path.Combine(container.Path, mSaveFilename);
                         // open a file, creating it if it does not yet exist
-                        FileStream fileStream = new FileStream(filename, FileMode.Create); // this will recreate it if it already exists
+                        using FileStream fileStream = new FileStream(filename, FileMode.Create); // this will recreate it if it already exists
                         // write the data to the file
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
                         serializer.Serialize(fileStream, mData);
