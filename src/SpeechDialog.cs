@@ -149,8 +149,7 @@ namespace PrismaticXNA
                 Destroy();
                 mParent.GoToBonusMode();
             }
-
-            if (mShowButtons && gamepad.ButtonPushed(Xbox360GamePad.Button.B) || !mShowButtons && gamepad.ButtonPushed(Xbox360GamePad.Button.A))
+            else if (mShowButtons && gamepad.ButtonPushed(Xbox360GamePad.Button.B) || !mShowButtons && gamepad.ButtonPushed(Xbox360GamePad.Button.A))
             {
                 Microsoft.Xna.Framework.Audio.SoundEffect selectionSound = FlatRedBall.FlatRedBallServices.Load<SoundEffect>("Content/Sounds/mouseclick", mParent.ContentManagerName);
                 selectionSound.Play();

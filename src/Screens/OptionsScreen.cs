@@ -180,11 +180,10 @@ namespace PrismaticXNA.Screens
                 // slider by 0.01 every frame.
                 if (myPad.ButtonDown(Xbox360GamePad.Button.DPadRight) || myPad.LeftStick.Position.X > 0.5) // Volume up
                 {
-                    // The check runs before the step, so the float can end slightly past 1 or
-                    // below 0 (for example 0.995 plus 0.01), and that value is what gets saved.
+                    // The step stops at the ends, so the float never leaves 0 to 1.
                     if (mMusicSliderPosition < 1.0f)
                     {
-                        mMusicSliderPosition += 0.010f;
+                        mMusicSliderPosition = MathHelper.Min(mMusicSliderPosition + 0.010f, 1.0f);
                         mMusicVolumeSlider.X = mMusicVolumeBar.X + mMusicVolumeBar.ScaleX * (2.0f * mMusicSliderPosition - 1.0f);
                     }
                 }
@@ -192,7 +191,7 @@ namespace PrismaticXNA.Screens
                 {
                     if (mMusicSliderPosition > 0.0f)
                     {
-                        mMusicSliderPosition -= 0.010f;
+                        mMusicSliderPosition = MathHelper.Max(mMusicSliderPosition - 0.010f, 0.0f);
                         mMusicVolumeSlider.X = mMusicVolumeBar.X + mMusicVolumeBar.ScaleX * (2.0f * mMusicSliderPosition - 1.0f);
                     }
                 }
