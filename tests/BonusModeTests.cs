@@ -322,6 +322,18 @@ namespace PrismaticXNA.Tests
             throw new System.InvalidOperationException("no dark cell");
         }
 
+        /// <summary>
+        /// Clears the room but for a window at (x, y); the orb count stays as it was.
+        /// </summary>
+        static void EmptyRoom(Board board, int x, int y, DirectionType direction)
+        {
+            foreach (Tile tile in board.tiles)
+            {
+                tile.SetTypeAndOrientation(TileType.NONE);
+            }
+            board.tiles[x, y].SetTypeAndOrientation(TileType.SHINER, direction);
+        }
+
         [Fact]
         public void PointsChargesGlassForEachPieceAndRefusesWhatItCannotPay()
         {
@@ -351,11 +363,7 @@ namespace PrismaticXNA.Tests
             Board board = StartFromMenu(2);
             // A room of its own before the window opens: a prism in the light with an orb on
             // either side, so both die at once.
-            foreach (Tile tile in board.tiles)
-            {
-                tile.SetTypeAndOrientation(TileType.NONE);
-            }
-            board.tiles[2, 5].SetTypeAndOrientation(TileType.SHINER, DirectionType.EAST);
+            EmptyRoom(board, 2, 5, DirectionType.EAST);
             board.tiles[5, 5].SetTypeAndOrientation(TileType.PRISM, DirectionType.NODIR);
             board.tiles[5, 4].SetTypeAndOrientation(TileType.MONSTER, DirectionType.NODIR);
             board.tiles[5, 6].SetTypeAndOrientation(TileType.MONSTER, DirectionType.NODIR);
@@ -381,11 +389,7 @@ namespace PrismaticXNA.Tests
             // A room of its own: the window at (2, 9) shines north into a prism, and mirrors and a
             // second prism send the light round back into the first prism from the side, where
             // its north and west branches already run.
-            foreach (Tile tile in board.tiles)
-            {
-                tile.SetTypeAndOrientation(TileType.NONE);
-            }
-            board.tiles[2, 9].SetTypeAndOrientation(TileType.SHINER, DirectionType.NORTH);
+            EmptyRoom(board, 2, 9, DirectionType.NORTH);
             Place(board, 2, 2, 5);
             Place(board, 1, 2, 2);
             Place(board, 0, 6, 2);
