@@ -3,7 +3,7 @@ using FlatRedBall.Graphics;
 namespace PrismaticXNA
 {
 	/// <summary>
-	/// Generated enum of the beam kinds an entity can be drawn as.
+	/// The beam kinds an entity can be drawn as.
 	/// </summary>
 	public enum BeamType
 	{
