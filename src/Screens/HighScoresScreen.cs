@@ -37,7 +37,7 @@ namespace PrismaticXNA.Screens
 			/// Scores are requested here, but the score texts are created in Activity once
 			/// ScoresAreReady.
 			/// </summary>
-			public HighScoresScreen():base("","PuzzleMenuScreen")
+			public HighScoresScreen():base("","HighScoresScreen")
 			{
                 mCurrentMode = GameMode.TIMED;
                 

@@ -489,7 +489,7 @@ namespace PrismaticXNA.Screens
                         // The divisor is 12.8, not WIN_ANIMATION_LENGTH (12). So the fade value
                         // only reaches about 12 / 12.8 = 0.9375 before this branch stops updating
                         // it.
-                        mWinAnimation.SetFadeFadeValue((TimeManager.CurrentTime - mAnimationStartTime) / 12.8f);
+                        mWinAnimation.SetFadeValue((TimeManager.CurrentTime - mAnimationStartTime) / 12.8f);
                     }
                     else
                     {

@@ -140,10 +140,10 @@ namespace PrismaticXNA.Screens
                     // Indexes the signed-in gamers by the controller that pressed the button,
                     // which AnyXbox360ButtonsPushed has just stored, so the profile used is always
                     // the active player's.
-                    Microsoft.Xna.Framework.GamerServices.SignedInGamer singedInGamer = Gamer.SignedInGamers[StaticStuff.controllerIndex];
+                    Microsoft.Xna.Framework.GamerServices.SignedInGamer signedInGamer = Gamer.SignedInGamers[StaticStuff.controllerIndex];
 
                     // prompt sign in on first game screen if there is no gamer
-                    if (singedInGamer == null)
+                    if (signedInGamer == null)
                     {
                         // Opens the guide, so Activity returns early on the frames after this
                         // until the guide closes; the player must press a button again to

@@ -72,16 +72,16 @@ namespace PrismaticXNA.Screens
             StaticStuff.SetupFromPopCapPosition(ironrod, 15, 525);
             mSprites.Add(ironrod);
 
-            String nameName = "Aurora"; // Default name if none is found
+            String playerName = "Aurora"; // Default name if none is found
 
             // The gamertag of the player on the active controller is shown; with no signed-in
             // gamer, the default name is used.
             if (Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[StaticStuff.controllerIndex] != null)
             {
-                nameName = Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[StaticStuff.controllerIndex].Gamertag;
+                playerName = Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[StaticStuff.controllerIndex].Gamertag;
             }
 
-            FlatRedBall.Graphics.Text puzzmenuplayer = FlatRedBall.Graphics.TextManager.AddText(nameName, StaticStuff.mGoldMediumFont);
+            FlatRedBall.Graphics.Text puzzmenuplayer = FlatRedBall.Graphics.TextManager.AddText(playerName, StaticStuff.mGoldMediumFont);
             StaticStuff.ConvertFromPopCapPosition(puzzmenuplayer, 770, 580, ColorOperation.Subtract);
             puzzmenuplayer.HorizontalAlignment = HorizontalAlignment.Right;
             puzzmenuplayer.VerticalAlignment = VerticalAlignment.Center;

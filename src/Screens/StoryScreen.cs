@@ -625,7 +625,7 @@ namespace PrismaticXNA.Screens
 
     /// <summary>
     /// Draws one screen-space quad through a fade shader that blends two textures under a mask. The
-    /// amount is set by SetFadeFadeValue, and UpdateEveryFrame is false.
+    /// amount is set by SetFadeValue, and UpdateEveryFrame is false.
     /// </summary>
     public class FaderDrawableBatch : PositionedObject, IDrawableBatch
     {
@@ -727,7 +727,7 @@ namespace PrismaticXNA.Screens
         public void Destroy()
         { }
 
-        internal void SetFadeFadeValue(double t)
+        internal void SetFadeValue(double t)
         {
             mFadeValue = (float)t;
         }
