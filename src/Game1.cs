@@ -79,13 +79,13 @@ namespace PrismaticXNA
             bool usePS3ControllerInput = false;
             if( usePS3ControllerInput ) {
                 var keyboardButtonMap = new KeyboardButtonMap();
-                keyboardButtonMap.A = (Keys)'A';
-                keyboardButtonMap.Y = (Keys)'Y';
-                keyboardButtonMap.DPadUp = (Keys)Keys.Up;
-                keyboardButtonMap.DPadDown = (Keys)Keys.Down;
-                keyboardButtonMap.DPadLeft = (Keys)Keys.Left;
-                keyboardButtonMap.DPadRight = (Keys)Keys.Right;
-                keyboardButtonMap.LeftShoulder = (Keys)'L';
+                keyboardButtonMap.A = Keys.A;
+                keyboardButtonMap.Y = Keys.Y;
+                keyboardButtonMap.DPadUp = Keys.Up;
+                keyboardButtonMap.DPadDown = Keys.Down;
+                keyboardButtonMap.DPadLeft = Keys.Left;
+                keyboardButtonMap.DPadRight = Keys.Right;
+                keyboardButtonMap.LeftShoulder = Keys.L;
                 FlatRedBall.Input.InputManager.Xbox360GamePads[0].ButtonMap = keyboardButtonMap;
             }
 

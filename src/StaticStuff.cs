@@ -206,9 +206,9 @@ namespace PrismaticXNA {
 			// Stops the current song first so tracks never overlap; looping is set before Play so
 			// it applies to the new song.
 			MediaPlayer.Stop();
-			Song mSong = FlatRedBallServices.Load<Song>(filename, contentManagerName);
+			Song song = FlatRedBallServices.Load<Song>(filename, contentManagerName);
 			MediaPlayer.IsRepeating = loop;
-			MediaPlayer.Play(mSong);
+			MediaPlayer.Play(song);
 		}
 
 		public static void LoadFonts() {

@@ -1189,7 +1189,6 @@ namespace PrismaticXNA.Screens
 			StaticStuff.SetupFromPopCapPosition(mHintPieceAnimation, HINT_BUTTON_X, HINT_BUTTON_Y, 19);
 			mSprites.Add(mHintPieceAnimation);
 			mHintPieceAnimation.Animate = false;
-			mHintPieceAnimation.Animate = false;
 			mHintPieceAnimation.Visible = false;
 			mHintPieceAnimation.BlendOperation = FlatRedBall.Graphics.BlendOperation.Add;
 
@@ -2274,7 +2273,6 @@ namespace PrismaticXNA.Screens
 			{
 				if (!StaticStuff.mUser.HasWon() && numMonsters == 0)
 				{
-					int addMP = 1;
 					mDialog = new SpeechDialog(this, sb.ToString(), -1,
 						"Great work!  You've earned another magic point!  You can play again to earn more magic power, or press Start to return to the main game.",
 						false);
@@ -2282,7 +2280,7 @@ namespace PrismaticXNA.Screens
 					{
 						currentTutorialPhase = TutorialPhase.PIECES_WRAPUP;
 					}
-					AddMagicPoints(addMP);
+					AddMagicPoints(1);
 					StaticStuff.mUser.IncrementWins(StaticStuff.currentGameMode);
 				}
 			}
@@ -2295,7 +2293,7 @@ namespace PrismaticXNA.Screens
 				// / 20 = 2 points.
 				if (numMonstersKilled >= (StaticStuff.mUser.GetNumWins(StaticStuff.currentGameMode) * 20 + 20))
 				{
-					int addMP = (int)((numMonstersKilled - (StaticStuff.mUser.GetNumWins(StaticStuff.currentGameMode) * 20)) / 20);
+					int addMP = (numMonstersKilled - (StaticStuff.mUser.GetNumWins(StaticStuff.currentGameMode) * 20)) / 20;
 					StaticStuff.mUser.IncrementWins(StaticStuff.currentGameMode);
 					mDialog = new SpeechDialog(this, sb.ToString(), -1,
 						"Great work!  You've earned " + addMP + " magic point" + (addMP > 1 ? "s" : "") +

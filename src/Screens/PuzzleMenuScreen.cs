@@ -144,13 +144,13 @@ namespace PrismaticXNA.Screens
                 }
 
                 IntPoint windowLocation = GetWindowLocation(i);
-                StaticStuff.SetupFromPopCapPosition(mLevelButton[i], (int)windowLocation.mX, (int)windowLocation.mY);
+                StaticStuff.SetupFromPopCapPosition(mLevelButton[i], windowLocation.mX, windowLocation.mY);
                 mSprites.Add(mLevelButton[i]);
 
                 mLevelLabels[i] = FlatRedBall.Graphics.TextManager.AddText("" + (i + 1), StaticStuff.mSmallFont);
                 // The label goes at the window's top-left plus its half-size (ScaleX/ScaleY),
                 // which puts it at the centre, nudged by 1 and 3 pixels.
-                StaticStuff.ConvertFromPopCapPosition(mLevelLabels[i], (int)windowLocation.mX + (int)(mLevelButton[i].ScaleX) + 1, (int)windowLocation.mY + (int)(mLevelButton[i].ScaleY) + 3,
+                StaticStuff.ConvertFromPopCapPosition(mLevelLabels[i], windowLocation.mX + (int)(mLevelButton[i].ScaleX) + 1, windowLocation.mY + (int)(mLevelButton[i].ScaleY) + 3,
                                                    ColorOperation.ColorOnlyAdd);
                 mLevelLabels[i].VerticalAlignment = VerticalAlignment.Center;
                 mLevelLabels[i].HorizontalAlignment = HorizontalAlignment.Center;

@@ -201,7 +201,7 @@ namespace PrismaticXNA.Screens
                 // input is accepted, and it resets to hidden whenever input is not accepted.
                 if (!glowingReverse)
                 {
-                    mContinueArrow.Alpha += (float)(TimeManager.SecondDifference * 2);
+                    mContinueArrow.Alpha += TimeManager.SecondDifference * 2;
                     if (mContinueArrow.Alpha >= 1)
                     {
                         mContinueArrow.Alpha = 1;
@@ -210,7 +210,7 @@ namespace PrismaticXNA.Screens
                 }
                 else
                 {
-                    mContinueArrow.Alpha -= (float)(TimeManager.SecondDifference * 2);
+                    mContinueArrow.Alpha -= TimeManager.SecondDifference * 2;
                     if (mContinueArrow.Alpha <= .2f) glowingReverse = false;
                 }
 
