@@ -225,16 +225,16 @@ namespace PrismaticXNA
                             // X falls in the left half of the column. Y is random over the tiles
                             // strictly between start and end, plus one pixel. Upward speed is 0.05
                             // to 0.30.
-                            sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                            sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), Board.YOFFSET + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                             break;
                         case DirectionType.SOUTH:
-                             sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                             sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                              break;
                         case DirectionType.EAST:
-                             sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                             sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.05f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                              break;
                         case DirectionType.WEST:
-                             sparkles[i].Activate(73 + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                             sparkles[i].Activate(Board.XOFFSET + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.05f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                              break;
                     }
                 }
@@ -332,31 +332,31 @@ namespace PrismaticXNA
                             // A sparkle that drifts past the far end is moved back to the start
                             // side instead of being recreated, so the number of sprites stays
                             // fixed.
-                            if (sparkles[i].Y < 108 + end.mY * Board.TILE_SIZE)
+                            if (sparkles[i].Y < Board.YOFFSET + end.mY * Board.TILE_SIZE)
                             {
-                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
-                                sparkles[i].Y = 108 + ((start.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2;
+                                sparkles[i].X = Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].Y = Board.YOFFSET + ((start.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2;
                             }
                             break;
                         case DirectionType.SOUTH:
-                            if (sparkles[i].Y > 108 + ((end.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2)
+                            if (sparkles[i].Y > Board.YOFFSET + ((end.mY + 1) * Board.TILE_SIZE) - Board.TILE_SIZE / 2)
                             {
-                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
-                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE;
+                                sparkles[i].X = Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].Y = Board.YOFFSET + start.mY * Board.TILE_SIZE;
                             }
                             break;
                         case DirectionType.EAST:
-                            if (sparkles[i].X > 73 + ((end.mX + 1) * Board.TILE_SIZE) - Board.TILE_SIZE/2)
+                            if (sparkles[i].X > Board.XOFFSET + ((end.mX + 1) * Board.TILE_SIZE) - Board.TILE_SIZE/2)
                             {
-                                sparkles[i].X = 73 + start.mX * Board.TILE_SIZE;
-                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].X = Board.XOFFSET + start.mX * Board.TILE_SIZE;
+                                sparkles[i].Y = Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
                             }
                             break;
                         case DirectionType.WEST:
-                            if (sparkles[i].X < 73 + end.mX * Board.TILE_SIZE)
+                            if (sparkles[i].X < Board.XOFFSET + end.mX * Board.TILE_SIZE)
                             {
-                                sparkles[i].X = 73 + (start.mX + 1) * Board.TILE_SIZE - Board.TILE_SIZE / 2;
-                                sparkles[i].Y = 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
+                                sparkles[i].X = Board.XOFFSET + (start.mX + 1) * Board.TILE_SIZE - Board.TILE_SIZE / 2;
+                                sparkles[i].Y = Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2);
                             }
                             break;
                     }
@@ -597,16 +597,16 @@ namespace PrismaticXNA
                                 case DirectionType.NORTH:
                                     // Refreshed sparkles start faster than the constructor's: 0.25
                                     // to 0.50 instead of 0.05 to 0.30.
-                                    sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                                    sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), Board.YOFFSET + (end.mY + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mY - end.mY - 1) * Board.TILE_SIZE + 1), 0.0f, -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                                     break;
                                 case DirectionType.SOUTH:
-                                     sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
+                                     sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mY - start.mY - 1) * Board.TILE_SIZE + 1), 0.0f, 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f);
                                      break;
                                 case DirectionType.EAST:
-                                     sparkles[i].Activate(73 + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                                     sparkles[i].Activate(Board.XOFFSET + start.mX * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((end.mX - start.mX - 1) * Board.TILE_SIZE + 1), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), 0.25f + (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                                      break;
                                 case DirectionType.WEST:
-                                    sparkles[i].Activate(73 + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), 108 + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
+                                    sparkles[i].Activate(Board.XOFFSET + (end.mX + 1) * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * ((start.mX - end.mX - 1) * Board.TILE_SIZE + 1), Board.YOFFSET + start.mY * Board.TILE_SIZE + (float)(FlatRedBallServices.Random.NextDouble()) * (Board.TILE_SIZE / 2), -0.25f - (float)(FlatRedBallServices.Random.NextDouble()) * 0.25f, 0.0f);
                                     break;
                             }
                         }
@@ -745,7 +745,7 @@ namespace PrismaticXNA
 
             // The corner is placed at the end tile's top-left pixel position on the board (origin
             // 73,108, 32 per tile) plus one pixel, and converted to world space by the helper.
-            StaticStuff.PositionFromPopCapPosition(mCornerSprite, 73 + (this.end.mX * 32) + 1 ,108 + (this.end.mY * 32) + 1);
+            StaticStuff.PositionFromPopCapPosition(mCornerSprite, Board.XOFFSET + (this.end.mX * Board.TILE_SIZE) + 1 ,Board.YOFFSET + (this.end.mY * Board.TILE_SIZE) + 1);
 
             switch (this.direction)
             {
@@ -755,7 +755,7 @@ namespace PrismaticXNA
                     // so the body is 2 tiles long and ScaleY is one TILE_SIZE, since scale is a
                     // half-height.
                     mBeamSprite.ScaleY = (float)(Math.Abs(y2 - y1) + 1) * Board.TILE_SIZE / 2f;
-                    mBeamSprite.X = 73 + ((float)x1 + 0.5f) * Board.TILE_SIZE + 1;
+                    mBeamSprite.X = Board.XOFFSET + ((float)x1 + 0.5f) * Board.TILE_SIZE + 1;
                     // The 492 - ... term flips the board's downward row axis into world Y, which
                     // points up. The centre is the midpoint of y1 and y2 plus half a tile.
                     mBeamSprite.Y = 492 - ((float) (y1 + y2) / 2 + 0.5f) * Board.TILE_SIZE - 1;
@@ -767,7 +767,7 @@ namespace PrismaticXNA
                 case DirectionType.EAST:
                 case DirectionType.WEST:
                     mBeamSprite.ScaleY = (float) (Math.Abs(x2 - x1) + 1) * Board.TILE_SIZE / 2f;
-                    mBeamSprite.X = 73 + ((float) (x1 + x2) / 2 + 0.5f) * Board.TILE_SIZE + 1;
+                    mBeamSprite.X = Board.XOFFSET + ((float) (x1 + x2) / 2 + 0.5f) * Board.TILE_SIZE + 1;
                     mBeamSprite.Y = 492 - ((float)y1 + 0.5f) * Board.TILE_SIZE - 1;
                     mBeamSprite.TopTextureCoordinate = 0.0f;
                     mBeamSprite.BottomTextureCoordinate = (Math.Abs(x2 - x1) + 1) / ((float)STRETCH_FACTOR);

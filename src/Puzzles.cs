@@ -12,7 +12,7 @@ namespace PrismaticXNA
 		/// <summary>
 		/// Room for 101 puzzles; a shorter file leaves the remaining bytes zero.
 		/// </summary>
-		byte[] data = new byte[BYTES_PER_PUZZLE*101];
+		byte[] data = new byte[BYTES_PER_PUZZLE*StaticStuff.NUM_SAVED_PUZZLES];
 
 		public Puzzles()
 		{

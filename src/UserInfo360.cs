@@ -115,7 +115,7 @@ namespace PrismaticXNA
             mData.totalPuzzleScore = 0;
             // Puzzle numbers are 1-based, so puzzle n is at index n - 1; only the first 100
             // entries are counted.
-            mData.puzzlesCompleted = new bool[101];
+            mData.puzzlesCompleted = new bool[StaticStuff.NUM_SAVED_PUZZLES];
             mData.showGuideBeam = true;
         } // InitializeData
 
@@ -221,7 +221,7 @@ namespace PrismaticXNA
         public int NumberOfPuzzlesCompleted()
         {
             int num = 0;
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < StaticStuff.NUM_SHOWN_PUZZLES; i++)
             {
                 if (mData.puzzlesCompleted[i]) num++;
             } // for
@@ -255,7 +255,7 @@ namespace PrismaticXNA
         public bool HasWon()
         {
             // Winning means all 100 puzzles are complete.
-            return NumberOfPuzzlesCompleted() >= 100;
+            return NumberOfPuzzlesCompleted() >= StaticStuff.NUM_SHOWN_PUZZLES;
         } // HasWon
 
         /// <summary>

@@ -1545,7 +1545,7 @@ namespace PrismaticXNA.Screens
 					while (StaticStuff.mUser.IsPuzzleComplete(currentLevel))
 					{
 						currentLevel++;
-						if (currentLevel > 100)
+						if (currentLevel > StaticStuff.NUM_SHOWN_PUZZLES)
 						{
 							MediaPlayer.Stop();
 							IsActivityFinished = true;
@@ -1776,7 +1776,7 @@ namespace PrismaticXNA.Screens
 				// pieces while the light is running.
 				if (!gameOver && levelFinishedTimer == 0 && (mBeams == null || !(StaticStuff.currentGameMode == GameMode.PUZZLE)))
 				{
-					if ((mMouseTileX >= 0 && mMouseTileX < 12 && mMouseTileY >= 0 && mMouseTileY < 12))
+					if ((mMouseTileX >= 0 && mMouseTileX < NUM_COLUMNS && mMouseTileY >= 0 && mMouseTileY < NUM_ROWS))
 					{
 						// Pressing A on the window opens it, unless the tutorial is waiting for a
 						// piece to be chosen or placed.
@@ -1982,7 +1982,7 @@ namespace PrismaticXNA.Screens
 				mBeams == null &&
 				StaticStuff.currentGameMode == GameMode.PUZZLE)
 			{
-				if (mMouseTileX >= 0 && mMouseTileX < 12 && mMouseTileY >= 0 && mMouseTileY < 12 &&
+				if (mMouseTileX >= 0 && mMouseTileX < NUM_COLUMNS && mMouseTileY >= 0 && mMouseTileY < NUM_ROWS &&
 					(tiles[mMouseTileX, mMouseTileY].GetType() == TileType.MIRROR ||
 					tiles[mMouseTileX, mMouseTileY].GetType() == TileType.PRISM))
 				{
@@ -3394,7 +3394,7 @@ namespace PrismaticXNA.Screens
 			{
 				// Puzzles come 13 to a floor, and each floor has its own background. Puzzle 101
 				// uses the first floor's background.
-				if (currentLevel <= 13 || currentLevel > 100)
+				if (currentLevel <= 13 || currentLevel > StaticStuff.NUM_SHOWN_PUZZLES)
 				{
 					SetBackgroundImage(1);
 				}

@@ -134,7 +134,7 @@ namespace PrismaticXNA.Screens
         /// <summary>
         /// Index i is the window lit by the (i+1)th solved puzzle and must match WindowPoints[i].
         /// </summary>
-        private static Texture2D[] WindowImages = new Texture2D[100]
+        private static Texture2D[] WindowImages = new Texture2D[StaticStuff.NUM_SHOWN_PUZZLES]
                                                       {
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window2-01"),
                                                           FlatRedBall.FlatRedBallServices.Load<Texture2D>("Content/Images/window1-01"),

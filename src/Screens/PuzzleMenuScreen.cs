@@ -35,7 +35,7 @@ namespace PrismaticXNA.Screens
             while (StaticStuff.mUser.IsPuzzleComplete(mSelectedIndex+1)) // adjust for puzzle #
             {
                 mSelectedIndex = mSelectedIndex + 1;
-                if (mSelectedIndex >= 100)
+                if (mSelectedIndex >= StaticStuff.NUM_SHOWN_PUZZLES)
                 {
                     mSelectedIndex = 0;
                     break;
@@ -92,10 +92,10 @@ namespace PrismaticXNA.Screens
             StaticStuff.SetupFromPopCapPosition(mBackButton, 21, 565);
             mSprites.Add(mBackButton);
 
-            mLevelButton = new FlatRedBall.Sprite[100];
-            mLevelLabels = new FlatRedBall.Graphics.Text[100];
+            mLevelButton = new FlatRedBall.Sprite[StaticStuff.NUM_SHOWN_PUZZLES];
+            mLevelLabels = new FlatRedBall.Graphics.Text[StaticStuff.NUM_SHOWN_PUZZLES];
 
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < StaticStuff.NUM_SHOWN_PUZZLES; i++)
             {
                 // Art changes every 13 windows, one image per row for rows 1 to 7. Indices 91 to
                 // 96 and 97 to 99 each have their own art.
@@ -220,7 +220,7 @@ namespace PrismaticXNA.Screens
                 this.NextScreen = "PrismaticXNA.Screens.Board";
             }
 
-            else if( gamepad.ButtonRepeatRate(Xbox360GamePad.Button.DPadRight, 0.5, 0.06) || gamepad.LeftStick.AsDPadPushedRepeatRate(Xbox360GamePad.DPadDirection.Right, 0.50, 0.06) ) 
+            else if( gamepad.ButtonRepeatRate(Xbox360GamePad.Button.DPadRight, StaticStuff.RepeatDelay, StaticStuff.RepeatRate) || gamepad.LeftStick.AsDPadPushedRepeatRate(Xbox360GamePad.DPadDirection.Right, StaticStuff.RepeatDelay, StaticStuff.RepeatRate) ) 
             {
                 // The selection cannot move past the unlocked limit.
                 if( mSelectedIndex < mHighestAvailableLevel )
@@ -230,7 +230,7 @@ namespace PrismaticXNA.Screens
                 }
             }
 
-            if( gamepad.ButtonRepeatRate(Xbox360GamePad.Button.DPadLeft, 0.5, 0.06) || gamepad.LeftStick.AsDPadPushedRepeatRate(Xbox360GamePad.DPadDirection.Left, 0.50, 0.06) ) 
+            if( gamepad.ButtonRepeatRate(Xbox360GamePad.Button.DPadLeft, StaticStuff.RepeatDelay, StaticStuff.RepeatRate) || gamepad.LeftStick.AsDPadPushedRepeatRate(Xbox360GamePad.DPadDirection.Left, StaticStuff.RepeatDelay, StaticStuff.RepeatRate) ) 
             {
                 if( mSelectedIndex > 0 )
                     ChangeSelection(mSelectedIndex - 1);

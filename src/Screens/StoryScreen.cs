@@ -313,7 +313,7 @@ namespace PrismaticXNA.Screens
                                                            font: StaticStuff.mMediumFont);
                     TextManager.AddToLayer(mCurrentText, mTextLayer);
                     StaticStuff.ConvertFromPopCapPosition(mCurrentText, RightTextX, 488, colorOperation: ColorOperation.ColorTextureAlpha);
-                    mCurrentText.InsertNewLines(510);
+                    mCurrentText.InsertNewLines(TextWidth);
                     break;
 
                 case 8:
@@ -534,7 +534,7 @@ namespace PrismaticXNA.Screens
                     TextManager.AddToLayer(mCurrentText, mTextLayer);
                     // The ending boxes use a fixed X of 210 instead of RightTextX, 207.
                     StaticStuff.ConvertFromPopCapPosition(mCurrentText, 210, 488, colorOperation: ColorOperation.ColorTextureAlpha);
-                    mCurrentText.InsertNewLines(510);
+                    mCurrentText.InsertNewLines(TextWidth);
                     break;
                 case 34:
                     ChangeText(newText: "The first three are now extended bonus modes, in which you'll try to light as many rooms as you can.",
