@@ -58,10 +58,6 @@ namespace PrismaticXNA.Screens
 		const int LAST_LEVEL_PARTICLE = 150;    // also the last bonus particle
 
 		const int NUM_TRANS_PARTICLES = 600;
-		/// <summary>
-		/// Orb-death explosions come from a fixed pool of this many slots. When all are busy, a
-		/// dying orb simply gets no explosion.
-		/// </summary>
 		const int NUM_FREE_LEVELS = 2;    // free levels in the trial version
 
 		const int MAX_NEXT_TILES = 4;
@@ -72,6 +68,10 @@ namespace PrismaticXNA.Screens
 		const int TEXTWIDTH = 100;
 		const int TEXTSPACING = 23;
 		
+		/// <summary>
+		/// Orb-death explosions come from a fixed pool of this many slots. When all are busy, a
+		/// dying orb simply gets no explosion.
+		/// </summary>
 		const int MAX_EXPLOSIONS = 40;
 		
 		const int PRISM_COST = 5;	// cost to place a prism in Points and Gold Points mode
@@ -933,9 +933,7 @@ namespace PrismaticXNA.Screens
 					mSecondBonusText.Visible = true;
 					BeginExplosion(270, AWARDYOFFSET + 35);
 				}
-				// The rating appears at tick 150. The particle constant is reused here as a tick
-				// number.
-				if (levelFinishedTimer == LAST_LEVEL_PARTICLE)
+				if (levelFinishedTimer == 150)
 				{
 					mRatingText.DisplayText = GetRatingText();
 					mRatingText.Visible = true;
@@ -3977,8 +3975,8 @@ namespace PrismaticXNA.Screens
 					if (StaticStuff.mUser.HasWon())
 					{
 						SetNumPrisms(20);
-						SetNumNorthMirrors(MAX_EXPLOSIONS);
-						SetNumEastMirrors(MAX_EXPLOSIONS);
+						SetNumNorthMirrors(40);
+						SetNumEastMirrors(40);
 					}
 					else
 					{
