@@ -640,8 +640,7 @@ namespace PrismaticXNA.Screens
 			{
 				if (explosions[i].active)
 				{
-					if (numMonsters == 0) explosions[i].Update();
-					else explosions[i].Update();
+					explosions[i].Update();
 				}
 			}
 
